@@ -40,8 +40,7 @@ namespace Downloads.Protocol
             try
             {
                 var uri = new Uri(protocol);
-                var queryString = HttpUtility.ParseQueryString(uri.Query);
-                return queryString;
+                return HttpUtility.ParseQueryString(uri.Query);
             }
             catch
             {
