@@ -143,9 +143,9 @@ namespace Downloads
         /// </summary>
         private void Downloader_DownloadFinished(object sender, DownloadFinishedEventArgs downloaderDownloadFinishedEventArgs)
         {
-            if(_downloads.TryGetValue(downloaderDownloadFinishedEventArgs.DownloadId, out var value))
+            if(_downloads.TryGetValue(downloaderDownloadFinishedEventArgs.DownloadId, out var downloader))
             {
-                value.DownloadFinished -= Downloader_DownloadFinished;
+                downloader.DownloadFinished -= Downloader_DownloadFinished;
             }
         }
     }

@@ -28,13 +28,13 @@ namespace Downloads
         public event EventHandler<AsyncCompletedEventArgs> DownloadFileCompleted;
 
         /// <summary>
-        /// progressReportDelay sets how often progress is raised; progressTimer is how long without
+        /// progressReportDelay sets how often progress is raised; progressTimeOut is how long without
         /// progress counts as a stall.
         /// </summary>
-        public WebClientWrapper(TimeSpan progressReportDelay, TimeSpan progressTimer)
+        public WebClientWrapper(TimeSpan progressReportDelay, TimeSpan progressTimeOut)
         {
             _progressChangedStopWatch = new Stopwatch();
-            _progressTimeOut = progressTimer;
+            _progressTimeOut = progressTimeOut;
             _progressReportTimer = new DispatcherTimer { Interval = progressReportDelay };
             _progressReportTimer.Tick += OnProgressReportTimerTick;
         }

@@ -16,9 +16,9 @@ namespace Downloads.Tests
         private readonly List<int> _progress = new List<int>();
         private AsyncCompletedEventArgs _completed;
 
-        private WebClientWrapper NewWrapper(TimeSpan progressReportDelay, TimeSpan progressTimer)
+        private WebClientWrapper NewWrapper(TimeSpan progressReportDelay, TimeSpan progressTimeOut)
         {
-            var wrapper = new WebClientWrapper(progressReportDelay, progressTimer);
+            var wrapper = new WebClientWrapper(progressReportDelay, progressTimeOut);
             wrapper.DownloadProgressChanged += (s, e) => _progress.Add(e.ProgressPercentage);
             wrapper.DownloadFileCompleted += (s, e) => _completed = e;
             return wrapper;
